@@ -1,0 +1,8 @@
+namespace CodeLanrariaClient
+{
+    public class UserToken
+    {
+        public string token { get; set; }
+    }
+
+}
