@@ -1,0 +1,8 @@
+namespace CodeLanrariaClient.Model.Synovan
+{
+    public class UserSynovan
+    {
+        public string Token { get; set; }
+    }
+
+}
