@@ -32,8 +32,8 @@ app.MapGet("/api/business/next-elimina-coda/{next:int}", (int next, HttpRequest 
             currentNumber++;
         else if (next == 0 && currentNumber > 0)
             currentNumber--;
+        return Results.Ok(EliminaCoda());
     }
-    return Results.Ok(EliminaCoda());
 });
 
 app.Run();
