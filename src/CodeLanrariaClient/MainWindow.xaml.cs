@@ -173,7 +173,7 @@ namespace CodeLanrariaClient
 
 		private int getMax()
 		{
-			List<string> files = Directory.GetFiles(pathClient, $"*.dat", SearchOption.TopDirectoryOnly).ToList();
+			List<string> files = Directory.GetFiles(pathClient, "*.dat", SearchOption.TopDirectoryOnly).ToList();
 			int intMax = 0;
 			foreach (string item in files)
 			{
